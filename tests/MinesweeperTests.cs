@@ -138,6 +138,22 @@ public class MinesweeperTests {
         Assert.True(quit);
     }
 
+    [Fact]
+    public void BackToTheMenuEndsTheGameSoTheNextStartsFresh() {
+        host.Step("play");
+        Click(firstClick);
+        host.Step("menu");
+        host.Step("play");
+        host.Step("menu");
+        host.Step("play");
+        Click(firstClick);
+        Click(easyBoard.First(cell => At(cell) == '#' && !Mines().Contains(cell)));
+
+        Assert.Equal(10, Mines().Count);
+        Assert.Equal("10", TitleCounters().minesLeft);
+        Assert.False(host.canvas.Find("Game/Game Over Screen").gameObject.activeSelf);
+    }
+
     private string Click(Vector2Int cell) => host.Step($"click {cell.x} {cell.y}");
 
     private char At(Vector2Int cell) => Host.Tile(host.canvas.Find($"Game/Tiles/{cell.x}x{cell.y}"));

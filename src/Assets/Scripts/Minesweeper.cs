@@ -54,6 +54,7 @@ public class Minesweeper : MonoBehaviour
     }
 
     public void ReturnToMenu() {
+        StopAllCoroutines();
         StartCoroutine(FadeCanvasGroup(game.GetComponent<CanvasGroup>(), true, 0));
         StartCoroutine(FadeCanvasGroup(menu.GetComponent<CanvasGroup>(), false, 1));
 
