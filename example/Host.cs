@@ -65,10 +65,10 @@ public class Host {
 
     public string Screen() {
         StringBuilder screen = new StringBuilder();
-        if (canvas.Find("Menu").GetComponent<CanvasGroup>().alpha > 0) {
+        if (Group("Menu").alpha > 0) {
             screen.AppendLine(Text("Menu/Difficulty"));
         }
-        if (canvas.Find("Game").GetComponent<CanvasGroup>().alpha > 0) {
+        if (Group("Game").alpha > 0) {
             screen.AppendLine(Text("Game/Title"));
             Transform tiles = canvas.Find("Game/Tiles");
             for (int y = 0; tiles.Find($"0x{y}"); y++) {
@@ -101,8 +101,8 @@ public class Host {
     }
 
     private bool Press(string[] words) {
-        bool onMenu = canvas.Find("Menu").GetComponent<CanvasGroup>().blocksRaycasts;
-        bool onGame = canvas.Find("Game").GetComponent<CanvasGroup>().blocksRaycasts;
+        bool onMenu = Group("Menu").blocksRaycasts;
+        bool onGame = Group("Game").blocksRaycasts;
         switch (words.Length > 0 ? words[0] : "") {
             case "play" when onMenu:
                 minesweeper.Play(false);
@@ -146,6 +146,8 @@ public class Host {
         label.text = text;
         return label;
     }
+
+    private CanvasGroup Group(string path) => canvas.Find(path).GetComponent<CanvasGroup>();
 
     private string Text(string path) => canvas.Find(path).GetComponent<TextMeshProUGUI>().text;
 }
