@@ -87,7 +87,7 @@ public class Host {
     // A tile as one character: '*' a mine, 'F' a flag, '#' covered, else its number where shown, else '.'.
     public static char Tile(Transform tile) {
         Button button = tile.GetComponent<Button>();
-        Transform number = tile.Find("Mines Around");
+        TextMeshProUGUI number = tile.Find("Mines Around")?.GetComponent<TextMeshProUGUI>();
         if (tile.Find("Mine")) {
             return '*';
         }
@@ -97,7 +97,7 @@ public class Host {
         if (button.interactable || button.colors.disabledColor.a == 1) {
             return '#';
         }
-        return number && number.GetComponent<TextMeshProUGUI>().color.a > 0 ? number.GetComponent<TextMeshProUGUI>().text[0] : '.';
+        return number && number.color.a > 0 ? number.text[0] : '.';
     }
 
     private bool Press(string[] words) {
