@@ -67,7 +67,11 @@ public class MinesweeperTests {
                 Assert.Contains(Around(cell), next => At(next) == '.');
             }
         }
-        Click(easyBoard.First(cell => At(cell) == '#' && !mines.Contains(cell) && Around(cell).Any(mines.Contains)));
+        int covered = easyBoard.Count(cell => At(cell) == '#');
+        Vector2Int number = easyBoard.Where(cell => At(cell) == '#' && !mines.Contains(cell) && Around(cell).Any(mines.Contains))
+            .MaxBy(cell => Around(cell).Count(next => At(next) == '#' && !mines.Contains(next)));
+        Click(number);
+        Assert.Equal((true, covered - 1), (char.IsDigit(At(number)), easyBoard.Count(cell => At(cell) == '#')));
         Assert.All(mines, mine => Assert.Contains(At(mine), "#*"));
     }
 

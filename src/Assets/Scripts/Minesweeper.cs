@@ -269,6 +269,9 @@ public class Minesweeper : MonoBehaviour
             tempTile.GetComponent<Button>().interactable = false;
             Destroy(tempTile.GetComponent<UnityEngine.EventSystems.EventTrigger>());
             clearedSquares.Add(pos);
+            if (tempTile.transform.Find("Mines Around")) {
+                return;
+            }
 
             Vector2Int[] checkPositions = {
                 pos + new Vector2Int(0, 1),
