@@ -304,33 +304,33 @@ public class Minesweeper : MonoBehaviour
         }
     }
 
-    public void ClickedSquare(GameObject squareName) {
+    public void ClickedSquare(GameObject square) {
         if (!isPlaying && timeTaken > 0) {
             return;
         }
 
-        if (Input.GetMouseButtonDown(0) && !squareName.transform.Find("Flag")) {
-            clickedSquare.x = int.Parse(squareName.name.Split('x')[0]);
-            clickedSquare.y = int.Parse(squareName.name.Split('x')[1]);
+        if (Input.GetMouseButtonDown(0) && !square.transform.Find("Flag")) {
+            clickedSquare.x = int.Parse(square.name.Split('x')[0]);
+            clickedSquare.y = int.Parse(square.name.Split('x')[1]);
         }
         else if (Input.GetMouseButtonDown(1)) {
-            ColorBlock tempDisableCol = squareName.GetComponent<Button>().colors;
+            ColorBlock tempDisableCol = square.GetComponent<Button>().colors;
 
-            if (squareName.transform.Find("Flag")) {
-                Destroy(squareName.transform.Find("Flag").gameObject);
+            if (square.transform.Find("Flag")) {
+                Destroy(square.transform.Find("Flag").gameObject);
                     tempDisableCol.disabledColor = new Color(200 / 255f, 200 / 255f, 200 / 255f, 128 / 255f);
                     flagsPlaced--;
             }
             else {
-                GameObject tempFlag = Instantiate(flagOBJ, Vector3.zero, Quaternion.identity, squareName.transform);
+                GameObject tempFlag = Instantiate(flagOBJ, Vector3.zero, Quaternion.identity, square.transform);
                 tempFlag.name = "Flag";
                 tempFlag.transform.localPosition = Vector3.zero;
                 tempDisableCol.disabledColor = new Color(1, 1, 1, 1);
                 flagsPlaced++;
             }
 
-            squareName.GetComponent<Button>().interactable = !squareName.GetComponent<Button>().interactable;
-            squareName.GetComponent<Button>().colors = tempDisableCol;        
+            square.GetComponent<Button>().interactable = !square.GetComponent<Button>().interactable;
+            square.GetComponent<Button>().colors = tempDisableCol;        
         }
     }
 
