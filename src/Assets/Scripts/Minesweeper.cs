@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 public class Minesweeper : MonoBehaviour
 {
-    private GameObject tileOBJ, flagOBJ, minesOBJ, mineOBJ;
+    private GameObject tileOBJ, flagOBJ, minesAroundOBJ, mineOBJ;
     private Transform tileHolder;
     private GameObject menu, game, endScreen;
     private Vector2Int clickedSquare = new Vector2Int(-1, -1);
@@ -24,7 +24,7 @@ public class Minesweeper : MonoBehaviour
         tileOBJ = GameObject.Find("TileOBJ");
         flagOBJ = GameObject.Find("FlagOBJ");
         mineOBJ = GameObject.Find("MineOBJ");
-        minesOBJ = GameObject.Find("MinesAroundOBJ");
+        minesAroundOBJ = GameObject.Find("MinesAroundOBJ");
 
         tileHolder = transform.Find("Game/Tiles");
 
@@ -169,7 +169,7 @@ public class Minesweeper : MonoBehaviour
                 GameObject tempObj = GameObject.Find($"{checkPositions[j][0]}x{checkPositions[j][1]}");
                 if (tempObj && !placedMines.Contains(checkPositions[j])) {
                     if (tempObj.transform.Find("Mines Around") == false) {
-                        GameObject tempMinesAroundObj = Instantiate(minesOBJ, Vector3.zero, Quaternion.identity, tempObj.transform);
+                        GameObject tempMinesAroundObj = Instantiate(minesAroundOBJ, Vector3.zero, Quaternion.identity, tempObj.transform);
                         tempMinesAroundObj.name = "Mines Around";
                         tempMinesAroundObj.transform.localPosition = Vector3.zero;
                     }
