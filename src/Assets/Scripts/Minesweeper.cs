@@ -192,9 +192,7 @@ public class Minesweeper : MonoBehaviour
             infoText.text = (placedMines.Count - flagsPlaced).ToString() + "           " + Mathf.RoundToInt(timeTaken).ToString("D3");
 
             if (clearedSquares.Count + placedMines.Count == totalSquares) {
-                if (clearedSquares.Count + placedMines.Count == totalSquares) {
-                    GameOver(true);
-                }
+                GameOver(true);
             }
         }
     }
